@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class DemoEnd : MonoBehaviour
+{
+	public void End()
+    {
+		PlayerPrefs.SetString("Demo", "End");
+		SceneManager.LoadScene("SceneSelection");
+	}
+}

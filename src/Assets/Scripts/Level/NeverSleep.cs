@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class NeverSleep : MonoBehaviour
+{
+    void Start()
+    {
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlayerAttacker : MonoBehaviour
+{
+    void Awake()
+    {
+
+    }
+}
