@@ -45,9 +45,9 @@ public class TextAppear : MonoBehaviour
             // fade out
             {
                 float startTime = Time.time;
-                float endTime = startTime + FadeInDuration;
+                float endTime = startTime + FadeOutDuration;
                 while (endTime >= Time.time) {
-                    float alpha = Mathf.Lerp(1.0f, 0.0f, (Time.time - startTime) / FadeInDuration);
+                    float alpha = Mathf.Lerp(1.0f, 0.0f, (Time.time - startTime) / FadeOutDuration);
                     GetComponent<Text>().color = new Color(col.r, col.g, col.b, alpha);
                     yield return null;
                 }

@@ -228,7 +228,7 @@ public class Player : MonoBehaviour
         }
     }
 
-    public void Attack(GameObject target, bool stopAtFirstMob)
+    public void Attack(GameObject target, bool stopAtFirstMob = false)
     {
         // Player is under influence of depression
         if (depressionAttached)
@@ -561,7 +561,7 @@ public class Player : MonoBehaviour
         if (scoreDrop != 0)
         {
             PlayerPrefs.SetInt("CurrentScore", currentScore + scoreDrop);
-            mainScript.ShowFloatingText("ScoreChange", -nr, transform.position, GetComponent<Collider2D>().bounds);
+            mainScript.ShowFloatingText("ScoreChange", scoreDrop, transform.position, GetComponent<Collider2D>().bounds);
         }
     }
 
@@ -596,7 +596,6 @@ public class Player : MonoBehaviour
     {
         hitsTaken++;
 
-        damage = 0;
 
         if (invulnerable)
             return;

@@ -1,0 +1,5 @@
+public class UserInput {
+
+	// Screen point of the tap.
+	public float x, y;
+}

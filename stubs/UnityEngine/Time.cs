@@ -1,0 +1,14 @@
+// Plain stand-in for the Unity engine (not Unity's code): game time, advanced by the host's frame loop.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; internal set; }
+        public static float deltaTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float realtimeSinceStartup { get; internal set; }
+        public static float timeSinceLevelLoad { get; internal set; }
+        public static int frameCount { get; internal set; }
+        public static float timeScale { get; set; } = 1f;
+    }
+}
