@@ -4,7 +4,7 @@ using UnityEngine;
 public class RejectionWave : MonoBehaviour
 {
     public int damage = 2;
-    public float lifetime = 10f;
+    public float lifetime = 20f;
 
     float spawnMoment;
     float oldSpeed;
