@@ -288,7 +288,8 @@ public static class Level
         mob.AddComponent<Pathing>().speed = speed;
         MobHealth mobHealth = mob.AddComponent<MobHealth>();
         mobHealth.maxHealth = health;
-        mobHealth.startAtMax = true;
+        mobHealth.startAtMax = false;
+        mobHealth.startHealth = health;
         mob.AddComponent<MobExpiration>().duration = 3;
         mob.AddComponent<Explodable>();
         mob.AddComponent<FictionalMobTargetable>();

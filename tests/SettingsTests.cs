@@ -6,18 +6,17 @@ using UnityEngine.UI;
 using Xunit;
 using static Objects;
 
-public class SettingsTests : EngineTest, IDisposable
+public class SettingsTests : EngineTest
 {
     public SettingsTests()
     {
         foreach (string scene in new[] { "SceneSelection", "MainMenu", "Level3" }) Engine.RegisterScene(scene, () => { });
     }
 
-    public void Dispose() { Screen.SetResolution(1920, 1080, true); }
-
     [Fact]
     public void VolumesReachTheMixer()
     {
+        // The project's mixer asset (an untyped Resources.Load finds a placeholder only once it exists).
         AudioMixer mixer = Resources.Load<AudioMixer>("Audio/MasterMixer");
         PlayerPrefs.SetFloat("MusicVolume", -10);
         PlayerPrefs.SetFloat("SoundEffectsVolume", -20);

@@ -22,7 +22,11 @@ namespace UnityEngine
         // Host: starts again from nothing: no objects, assets, scenes or time.
         public static void Reset()
         {
-            foreach (GameObject go in objects.ToList()) go.destroyed = true;
+            foreach (GameObject go in objects.ToList())
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             objects.Clear();
             coroutines.Clear();
             Exceptions.Clear();
@@ -39,6 +43,8 @@ namespace UnityEngine
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0;
             Time.frameCount = 0;
             Time.timeScale = 1;
+            Screen.SetResolution(1920, 1080, true);
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
             Physics2D.ResetState();
             Animator.ResetState();
         }

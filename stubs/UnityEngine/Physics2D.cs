@@ -34,7 +34,8 @@ namespace UnityEngine
         public float fraction;
         public Collider2D collider;
 
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
+        // As in Unity: the transform of the collider's Rigidbody2D when it has one, else the collider's.
+        public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null; } }
         public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }

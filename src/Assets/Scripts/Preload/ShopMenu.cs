@@ -162,7 +162,7 @@ public class ShopMenu : MonoBehaviour
         if (PlayerPrefs.GetInt("Discount") != 0)
         {
             EnhancedShopItem newItem = Items[idx];
-            return newItem.Item.Price;
+            return (int)(newItem.Item.Price * (100 - boostsObj.DiscountPercent) / 100);
         }
 
         return Items[idx].Item.Price;
