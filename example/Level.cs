@@ -193,6 +193,8 @@ public static class Level
         AngerAI aa = anger.AddComponent<AngerAI>();
         aa.speed = 10;
         aa.nrResources = 5;
+        aa.minPauseBetweenHits = 3;
+        aa.maxPauseBetweenHits = 5;
         aa.roamingRadius = 0;
 
         GameObject paranoia = MobPrefab("Paranoia", 140, 180, 3, 0);

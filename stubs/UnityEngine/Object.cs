@@ -102,7 +102,7 @@ namespace UnityEngine
             {
                 var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly | (script ? 0 : BindingFlags.NonPublic);
                 foreach (FieldInfo f in type.GetFields(flags))
-                    if (!f.IsNotSerialized && !f.IsInitOnly) f.SetValue(to, CopyValue(f.GetValue(from), map));
+                    if ((f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly) f.SetValue(to, CopyValue(f.GetValue(from), map));
             }
         }
 
