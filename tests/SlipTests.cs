@@ -3,26 +3,9 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Slips of the first commit that must stay mended.
+// Slips of the first commit that must stay mended (the others are in LevelTests J16 and MobTests' Anger tests).
 public class SlipTests : EngineTest
 {
-    [Fact]
-    public void AngerAttackInEndlessShowsTheScoreDropActuallyTaken()
-    {
-        PlayerPrefs.SetInt("CurrentScore", 1);
-        // Endless: MainScript hides its score screens at the start. An empty lamp fires no frenzy shots.
-        LevelTests.Play(ammo: 0, set: () =>
-        {
-            Object.FindObjectOfType<MainScript>().endless = true;
-            new GameObject("Score screen");
-            new GameObject("Highscore screen");
-        });
-        LevelTests.PlayerObj.GetComponent<Player>().AngerAttack(5);
-        Assert.Equal(0, PlayerPrefs.GetInt("CurrentScore"));
-        Transform text = LevelTests.Main.transform.Find("Canvas/ScoreChange(Clone)/Text");
-        Assert.Equal("-1", text.GetComponent<Text>().text);
-    }
-
     [Fact]
     public void TextFadesOutOverItsOwnFadeOutDuration()
     {

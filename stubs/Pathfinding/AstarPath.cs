@@ -6,16 +6,4 @@ public class AstarPath : MonoBehaviour
 {
     // The host fills this, e.g. graphs = new NavGraph[] { new GridGraph(81, 81, 40f, new Vector3(1620f, 1620f, 0f)) }.
     public NavGraph[] graphs = new NavGraph[0];
-
-    // The first grid graph, or null.
-    public GridGraph FirstGridGraph()
-    {
-        if (graphs == null) return null;
-        foreach (NavGraph g in graphs)
-        {
-            GridGraph grid = g as GridGraph;
-            if (grid != null) return grid;
-        }
-        return null;
-    }
 }

@@ -44,16 +44,11 @@ namespace Pathfinding
             nodes = new GraphNode[width * depth];
             for (int z = 0; z < depth; z++)
                 for (int x = 0; x < width; x++)
-                    nodes[z * width + x] = new GraphNode(x, z, NodeCenter(x, z));
+                    nodes[z * width + x] = new GraphNode(x, z, new Vector3(OriginX + (x + 0.5f) * nodeSize, OriginY + (z + 0.5f) * nodeSize, center.z));
         }
 
         float OriginX { get { return center.x - width * nodeSize * 0.5f; } }
         float OriginY { get { return center.y - depth * nodeSize * 0.5f; } }
-
-        public Vector3 NodeCenter(int x, int z)
-        {
-            return new Vector3(OriginX + (x + 0.5f) * nodeSize, OriginY + (z + 0.5f) * nodeSize, center.z);
-        }
 
         // Node at cell (x, z), or null outside the grid.
         public GraphNode GetNode(int x, int z)
@@ -68,18 +63,12 @@ namespace Pathfinding
             return GetNode(Mathf.FloorToInt((point.x - OriginX) / nodeSize), Mathf.FloorToInt((point.y - OriginY) / nodeSize));
         }
 
-        // Node whose cell holds the point, the grid's edge node when the point lies outside.
-        public GraphNode GetNodeClamped(Vector3 point)
-        {
-            int x = Mathf.Clamp(Mathf.FloorToInt((point.x - OriginX) / nodeSize), 0, width - 1);
-            int z = Mathf.Clamp(Mathf.FloorToInt((point.y - OriginY) / nodeSize), 0, depth - 1);
-            return GetNode(x, z);
-        }
-
         // Walkable node nearest to the point (the point's own node when walkable), or null when none is.
         public GraphNode GetNearestWalkable(Vector3 point)
         {
-            GraphNode own = GetNodeClamped(point);
+            int x = Mathf.Clamp(Mathf.FloorToInt((point.x - OriginX) / nodeSize), 0, width - 1);
+            int z = Mathf.Clamp(Mathf.FloorToInt((point.y - OriginY) / nodeSize), 0, depth - 1);
+            GraphNode own = GetNode(x, z);
             if (own == null || own.Walkable) return own;
             GraphNode best = null;
             float bestDist = float.MaxValue;
@@ -91,12 +80,6 @@ namespace Pathfinding
                 if (d < bestDist) { bestDist = d; best = n; }
             }
             return best;
-        }
-
-        public void SetWalkable(int x, int z, bool walkable)
-        {
-            GraphNode n = GetNode(x, z);
-            if (n != null) n.Walkable = walkable;
         }
 
         // Marks every node whose centre lies in the box (in x and y).

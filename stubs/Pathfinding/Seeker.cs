@@ -1,6 +1,7 @@
 // Small working replacement for the A* Pathfinding Project (not its code): Seeker, Path and the path callback.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Pathfinding
@@ -11,12 +12,8 @@ namespace Pathfinding
     {
         // Waypoints in world points, from the start to the end.
         public List<Vector3> vectorPath = new List<Vector3>();
-        // The nodes passed, from the start node to the end node.
-        public List<GraphNode> path = new List<GraphNode>();
         // True when there is no way (or no graph).
         public bool error;
-        public Vector3 startPoint;
-        public Vector3 endPoint;
     }
 
     public class Seeker : MonoBehaviour
@@ -55,16 +52,13 @@ namespace Pathfinding
         static Path Search(Vector3 start, Vector3 end)
         {
             Path p = new Path();
-            p.startPoint = start;
-            p.endPoint = end;
             AstarPath astar = Object.FindObjectOfType<AstarPath>();
-            GridGraph grid = astar != null ? astar.FirstGridGraph() : null;
+            GridGraph grid = astar != null ? astar.graphs?.OfType<GridGraph>().FirstOrDefault() : null;
             if (grid == null) { p.error = true; return p; }
             GraphNode startNode = grid.GetNearestWalkable(start);
             GraphNode endNode = grid.GetNearestWalkable(end);
             List<GraphNode> nodes = grid.FindPath(startNode, endNode);
             if (nodes == null) { p.error = true; return p; }
-            p.path = nodes;
             foreach (GraphNode n in nodes) p.vectorPath.Add(n.position);
             // The exact start and end points stand in for their nodes' centres when they lie on those nodes.
             if (grid.GetNode(start) == startNode) p.vectorPath[0] = start;

@@ -43,11 +43,6 @@ namespace PathologicalGames
             get { Prune(); return new List<Transform>(spawnedList); }
         }
 
-        public List<Transform> despawned
-        {
-            get { Prune(); return new List<Transform>(despawnedList); }
-        }
-
         internal void Prune()
         {
             spawnedList.RemoveAll(t => t == null);

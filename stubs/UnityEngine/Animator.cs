@@ -13,13 +13,10 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
-        public bool applyRootMotion;
 
         // Parameters start afresh in a copy, as Unity's do.
         [NonSerialized] Dictionary<string, int> ints = new Dictionary<string, int>();
         [NonSerialized] Dictionary<string, float> floats = new Dictionary<string, float>();
-        [NonSerialized] Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        [NonSerialized] Dictionary<string, bool> triggers = new Dictionary<string, bool>();
 
         // What the host attached with AddEvent; copied along with the object.
         List<AnimationEventSpec> events = new List<AnimationEventSpec>();
@@ -37,31 +34,14 @@ namespace UnityEngine
             Cancel(name);
             Fire(name + "=" + value, name);
         }
-        public int GetInteger(string name) { int v; return ints.TryGetValue(name, out v) ? v : 0; }
 
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) { float v; return floats.TryGetValue(name, out v) ? v : 0f; }
 
-        public void SetBool(string name, bool value)
-        {
-            bool old;
-            bool had = bools.TryGetValue(name, out old);
-            bools[name] = value;
-            if (had ? old == value : !value) return;
-            Cancel(name);
-            Fire(name + "=" + value, name);
-        }
-        public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
-
         public void SetTrigger(string name)
         {
-            triggers[name] = true;
             Fire(name, null);
         }
-        public void ResetTrigger(string name) { triggers[name] = false; }
-
-        // Host: whether a trigger is set and not yet reset.
-        public bool IsTriggerSet(string name) { bool v; return triggers.TryGetValue(name, out v) && v; }
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
@@ -69,11 +49,6 @@ namespace UnityEngine
         {
             lastPlayedState = stateName;
             Fire(stateName, null);
-        }
-
-        public void Rebind()
-        {
-            ints.Clear(); floats.Clear(); bools.Clear(); triggers.Clear();
         }
 
         // Host: when the trigger is set, or the state is played, or a parameter takes a value (key "name=value",

@@ -1,13 +1,11 @@
 // Plain stand-in for the Unity engine (not Unity's code): audio sources, clips and mixers, as state only.
 using System.Collections.Generic;
-using UnityEngine.Audio;
 
 namespace UnityEngine
 {
     public class AudioClip : Object
     {
         float lengthValue;
-        int samplesValue;
         int channelsValue = 1;
         int frequencyValue = 44100;
 
@@ -17,7 +15,6 @@ namespace UnityEngine
         {
             var clip = new AudioClip();
             clip.name = name;
-            clip.samplesValue = lengthSamples;
             clip.channelsValue = channels;
             clip.frequencyValue = frequency;
             clip.lengthValue = frequency > 0 ? (float)lengthSamples / frequency : 0f;
@@ -25,7 +22,6 @@ namespace UnityEngine
         }
 
         public float length { get { return lengthValue; } }
-        public int samples { get { return samplesValue; } }
         public int channels { get { return channelsValue; } }
         public int frequency { get { return frequencyValue; } }
     }
@@ -36,11 +32,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
-        public float spatialBlend;
-        public int priority = 128;
-        public AudioMixerGroup outputAudioMixerGroup;
 
         bool playing;
         bool paused;
@@ -78,28 +69,17 @@ namespace UnityEngine
 
         public void Play() { playing = true; paused = false; startedAt = Now; }
         public void Play(ulong delay) { Play(); }
-        public void PlayDelayed(float delay) { Play(); }
         public void Stop() { playing = false; paused = false; }
         public void Pause() { if (playing && !paused) { paused = true; pausedAt = Now; } }
-        public void UnPause() { if (paused) { startedAt += Now - pausedAt; paused = false; } }
 
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
         public void PlayOneShot(AudioClip clip, float volumeScale) { oneShots.Add(clip); }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer;
-
-        internal AudioMixerGroup() { }
-    }
-
     public class AudioMixer : Object
     {
         Dictionary<string, float> parameters = new Dictionary<string, float>();
@@ -108,11 +88,5 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
         public bool GetFloat(string name, out float value) { return parameters.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return parameters.Remove(name); }
-
-        public AudioMixerGroup[] FindMatchingGroups(string subPath)
-        {
-            return new[] { new AudioMixerGroup { name = subPath, audioMixer = this } };
-        }
     }
 }

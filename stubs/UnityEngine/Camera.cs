@@ -1,19 +1,10 @@
 // Plain stand-in for the Unity engine (not Unity's code): cameras (orthographic 2D math) and the screen.
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         public bool orthographic = true;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public float depth;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
-        public int cullingMask = -1;
         public RenderTexture targetTexture;
 
         Rect viewportRect = new Rect(0f, 0f, 1f, 1f);
@@ -60,9 +51,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
-
         // Width over height of the pixel rect, unless set.
         public float aspect
         {
@@ -74,8 +62,6 @@ namespace UnityEngine
             }
             set { aspectValue = value; aspectSet = true; }
         }
-
-        public void ResetAspect() { aspectSet = false; }
 
         float halfHeight { get { return orthographic ? orthographicSize : 1f; } }
         float halfWidth { get { return halfHeight * aspect; } }
@@ -124,8 +110,6 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-
     public sealed class Screen
     {
         // Set by the host (Unity's are read-only); SetResolution also sets them.
@@ -133,18 +117,12 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
         public static bool fullScreen { get; set; } = true;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static float dpi { get; set; } = 96f;
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
             fullScreen = fullscreen;
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
-        {
-            SetResolution(width, height, fullscreenMode != FullScreenMode.Windowed);
         }
     }
 }

@@ -118,7 +118,5 @@ namespace UnityEngine
         {
             foreach (Coroutine co in Engine.coroutines.Where(c => c.owner == this).ToList()) co.Stop();
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

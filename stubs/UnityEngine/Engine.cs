@@ -60,7 +60,7 @@ namespace UnityEngine
         public static void StartScene(string name)
         {
             foreach (GameObject go in objects.ToList())
-                if (go.inScene && !go.keptOnLoad && go.transform.parent == null) Object.DestroyNow(go);
+                if (go.inScene && go.transform.parent == null) Object.DestroyNow(go);
             int index = SceneManager.buildOrder.IndexOf(name);
             SceneManager.active = new Scene { name = name, buildIndex = index };
             Time.timeSinceLevelLoad = 0;

@@ -12,10 +12,6 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
 
-        public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
-
         // Host: what IsPointerOverGameObject answers (the pointer is over some UI element).
         public bool pointerOverGameObject;
 
@@ -40,7 +36,6 @@ namespace UnityEngine.EventSystems
         void OnDisable() { systems.Remove(this); }
 
         public GameObject currentSelectedGameObject { get { return selected; } }
-        public bool alreadySelecting { get { return false; } }
 
         public bool IsPointerOverGameObject() { return pointerOverGameObject; }
         public bool IsPointerOverGameObject(int pointerId) { return pointerOverGameObject; }
@@ -77,24 +72,8 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
         public int pointerId { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool eligibleForClick { get; set; }
-        public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject lastPress { get; private set; }
-
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
     }
 
     public interface IEventSystemHandler { }

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool activeSelfValue = true;
         internal bool building;
         internal bool asset;
-        internal bool keptOnLoad;
         Transform transformValue;
 
         public string tag = "Untagged";
@@ -193,7 +192,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return Engine.objects.Where(go => go.tag == tag && go.live).ToArray();

@@ -102,7 +102,7 @@ namespace UnityEngine
             {
                 var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly | (script ? 0 : BindingFlags.NonPublic);
                 foreach (FieldInfo f in type.GetFields(flags))
-                    if ((f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly) f.SetValue(to, CopyValue(f.GetValue(from), map));
+                    if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly) f.SetValue(to, CopyValue(f.GetValue(from), map));
             }
         }
 
@@ -139,11 +139,6 @@ namespace UnityEngine
             Engine.destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
         }
         public static void DestroyImmediate(Object obj) { DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target is Component c ? c.gameObject : target as GameObject;
-            if (go != null) go.transform.root.gameObject.keptOnLoad = true;
-        }
 
         internal static void DestroyNow(Object obj)
         {

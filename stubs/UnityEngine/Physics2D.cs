@@ -4,26 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public struct LayerMask
-    {
-        int m_Mask;
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-    }
-
     public struct ContactFilter2D
     {
         public bool useTriggers;
-        public bool useLayerMask;
-        public LayerMask layerMask;
 
-        public bool isFiltering { get { return !useTriggers || useLayerMask; } }
-        public ContactFilter2D NoFilter() { useTriggers = true; useLayerMask = false; layerMask = -1; return this; }
-        public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
-        public void ClearLayerMask() { useLayerMask = false; }
         public bool IsFilteringTrigger(Collider2D collider) { return !useTriggers && collider.isTrigger; }
-        public bool IsFilteringLayerMask(GameObject obj) { return useLayerMask && (layerMask.value & (1 << obj.layer)) == 0; }
     }
 
     public struct RaycastHit2D
@@ -175,11 +160,7 @@ namespace UnityEngine
     {
         public Vector2 velocity;
         public float angularVelocity;
-        public bool isKinematic;
         public float gravityScale = 1f;
-        public float mass = 1f;
-        public float drag;
-        public float angularDrag = 0.05f;
         public bool freezeRotation;
         public bool simulated = true;
 
@@ -198,15 +179,12 @@ namespace UnityEngine
 
         // Moves at once (Unity moves at the next physics step).
         public void MovePosition(Vector2 position) { this.position = position; }
-        public void MoveRotation(float angle) { rotation = angle; }
-        public void AddForce(Vector2 force) { if (mass > 0f) velocity += force / mass; }
     }
 
     public class Physics2D
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         public static bool queriesHitTriggers = true;
 
@@ -257,7 +235,7 @@ namespace UnityEngine
             foreach (Collider2D other in Colliders())
             {
                 if (other == self || SameBody(self, other)) continue;
-                if (filter.IsFilteringTrigger(other) || filter.IsFilteringLayerMask(other.gameObject)) continue;
+                if (filter.IsFilteringTrigger(other)) continue;
                 if (Overlap(self, other)) found.Add(other);
             }
             return found;

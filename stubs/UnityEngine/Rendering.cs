@@ -20,7 +20,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
 
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void Apply() { }
         public byte[] EncodeToPNG() { return new byte[0]; }
     }
 
@@ -76,7 +75,6 @@ namespace UnityEngine
 
         public Texture2D texture { get { return textureValue; } }
         public Rect rect { get { return rectValue; } }
-        public Rect textureRect { get { return rectValue; } }
         public Vector2 pivot { get { return pivotValue; } }
         public float pixelsPerUnit { get { return pixelsPerUnitValue; } }
 
@@ -96,7 +94,6 @@ namespace UnityEngine
     {
         public int sortingOrder;
         public string sortingLayerName = "Default";
-        public int sortingLayerID;
         public Material sharedMaterial;
 
         public Material material
@@ -108,8 +105,6 @@ namespace UnityEngine
             }
             set { sharedMaterial = value; }
         }
-
-        public bool isVisible { get { return isActiveAndEnabled; } }
 
         // World box: the local box scaled, rotated and moved by the transform.
         public virtual Bounds bounds { get { return WorldBounds(new Bounds(Vector3.zero, Vector3.zero)); } }
@@ -131,8 +126,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
 
         public override Bounds bounds
         {
@@ -147,12 +140,8 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         public List<Vector3> positions = new List<Vector3>();
-        public float startWidth = 1f;
-        public float endWidth = 1f;
-        public float widthMultiplier = 1f;
         public Color startColor = Color.white;
         public Color endColor = Color.white;
-        public bool useWorldSpace = true;
         public bool loop;
 
         public int positionCount
@@ -166,18 +155,10 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) { positions[index] = position; }
-        public Vector3 GetPosition(int index) { return positions[index]; }
 
         public void SetPositions(Vector3[] positions)
         {
             for (int i = 0; i < positions.Length && i < this.positions.Count; i++) this.positions[i] = positions[i];
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = System.Math.Min(positions.Length, this.positions.Count);
-            for (int i = 0; i < n; i++) positions[i] = this.positions[i];
-            return n;
         }
     }
 }

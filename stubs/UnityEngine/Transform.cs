@@ -68,7 +68,6 @@ namespace UnityEngine
 
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
-        public void Translate(Vector3 translation) { position = position + rotation * translation; }
 
         // "a/b": a child named a, then its child named b; inactive children too.
         public Transform Find(string path)

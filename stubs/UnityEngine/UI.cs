@@ -6,19 +6,11 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera;
         public float scaleFactor = 1f;
-        public float referencePixelsPerUnit = 100f;
-        public float planeDistance = 100f;
         public int sortingOrder;
         public string sortingLayerName = "Default";
-        public bool overrideSorting;
-        public bool pixelPerfect;
 
         public bool isRootCanvas
         {
@@ -44,7 +36,6 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
     }
 }
@@ -54,28 +45,19 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
 
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-
-        // No fading in the stand-in: the alpha is set at once.
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color.a = alpha; }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Text : MaskableGraphic
     {
         string m_Text = "";
         public int fontSize = 14;
-        public FontStyle fontStyle;
         public TextAnchor alignment;
-        public bool supportRichText = true;
-        public bool resizeTextForBestFit;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
     }
@@ -86,10 +68,6 @@ namespace UnityEngine.UI
 
         public Sprite sprite;
         public Type type;
-        public bool preserveAspect;
-        float m_FillAmount = 1f;
-
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public struct ColorBlock : IEquatable<ColorBlock>
@@ -179,12 +157,7 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler
     {
-        public enum ToggleTransition { None, Fade }
-
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
-        public Graphic graphic;
 
         // Listeners belong to this object: a copy starts with none.
         [NonSerialized] public ToggleEvent onValueChanged = new ToggleEvent();
@@ -256,22 +229,6 @@ namespace UnityEngine.UI
             return false;
         }
 
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            var on = new List<Toggle>();
-            foreach (Toggle t in Members()) if (t.isOn) on.Add(t);
-            return on;
-        }
-
-        public void SetAllTogglesOff() { SetAllTogglesOff(true); }
-        public void SetAllTogglesOff(bool sendCallback)
-        {
-            bool old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle t in new List<Toggle>(Members()))
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            allowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable
@@ -290,14 +247,6 @@ namespace UnityEngine.UI
 
         public float value { get { return m_Value; } set { Set(value, true); } }
 
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, m_Value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
-
-        public void SetValueWithoutNotify(float input) { Set(input, false); }
-
         void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Mathf.Min(minValue, maxValue), Mathf.Max(minValue, maxValue));
@@ -311,7 +260,6 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         public int characterLimit;
         public Text textComponent;
@@ -321,13 +269,9 @@ namespace UnityEngine.UI
 
         // Listeners belong to this object: a copy starts with none.
         [NonSerialized] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [NonSerialized] SubmitEvent m_OnEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string value, bool sendCallback)
         {
