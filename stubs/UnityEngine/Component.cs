@@ -93,12 +93,6 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var method = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)method.Invoke(this, null));
-        }
-
         public void StopCoroutine(IEnumerator routine)
         {
             foreach (Coroutine co in Engine.coroutines.Where(c => c.owner == this && c.routine == routine).ToList()) co.Stop();
@@ -107,11 +101,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null && routine.owner == this) routine.Stop();
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine co in Engine.coroutines.Where(c => c.owner == this && c.routine.GetType().Name.Contains("<" + methodName + ">")).ToList()) co.Stop();
         }
 
         public void StopAllCoroutines()

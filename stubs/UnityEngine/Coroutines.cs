@@ -18,8 +18,6 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { seconds = time; }
     }
 
-    public class WaitForEndOfFrame : YieldInstruction { }
-
     public class AsyncOperation : YieldInstruction
     {
         public float progress { get; internal set; }

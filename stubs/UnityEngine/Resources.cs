@@ -12,7 +12,6 @@ namespace UnityEngine
         static readonly Type[] art = { typeof(Sprite), typeof(AudioClip), typeof(RuntimeAnimatorController), typeof(Audio.AudioMixer), typeof(Texture2D), typeof(Material) };
 
         public static Object Load(string path) { return Load<Object>(path); }
-        public static Object Load(string path, Type type) { return (Object)typeof(Resources).GetMethod("Load", new[] { typeof(string) }).MakeGenericMethod(type).Invoke(null, new object[] { path }); }
 
         public static T Load<T>(string path) where T : Object
         {

@@ -18,7 +18,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() { return active; }
 
         public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(buildOrder[sceneBuildIndex]); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
@@ -26,7 +25,5 @@ namespace UnityEngine.SceneManagement
             pending.Add(new KeyValuePair<string, AsyncOperation>(sceneName, op));
             return op;
         }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(buildOrder[sceneBuildIndex]); }
     }
 }
