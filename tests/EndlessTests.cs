@@ -68,15 +68,19 @@ public class EndlessTests : EngineTest
         StartEndless();
         Engine.Frame();
         Spawn("SocialAnxiety", 2700, 1620);
+        GameObject depression = Spawn("Depression", 600, 2700);
+        drops.DepressionHealthDropRate = drops.DepressionResourceDropRate = drops.DepressionBoostDropRate = drops.DepressionConsumableDropRate = 0;
         BoostDrop("Slower anger", new Vector3(600, 600, 0));
         drops.InstantiateFirestormDrop(new Vector3(900, 600, 0));
         drops.InstantiateStopwatchDrop(new Vector3(600, 900, 0));
         drops.InstantiateHealthDrop(new Vector3(900, 900, 0));
         BoostDrop("More ammo", Globals.GetPlayerObject().transform.position);
         Engine.Frame();
-        GetAllMobs.Get().Single().GetComponent<MobHealth>().Hit(1);
+        GetAllMobs.Get().Single(m => m.tag == "SocialAnxiety").GetComponent<MobHealth>().Hit(1);
         Assert.Equal(1, PlayerPrefs.GetInt("More ammo"));
-        Engine.Run(2); // the 61st frame saves, 8 s of the boost left
+        Engine.Run(1.5f);
+        depression.GetComponent<MobHealth>().SetHealth(0);
+        Engine.Run(0.5f); // the 61st frame saves, 8 s of the boost left, the depression's corpse still there
         string saved = Drops();
         Assert.Equal(4, drops.GetAllDrops().Count);
 

@@ -40,6 +40,7 @@ public class SaveTests : EngineTest
         StartLevel();
         SpawnDrops drops = Object.FindObjectOfType<SpawnDrops>();
         drops.AngerHealthDropRate = drops.AngerResourceDropRate = 100;
+        drops.DepressionHealthDropRate = drops.DepressionResourceDropRate = drops.DepressionBoostDropRate = drops.DepressionConsumableDropRate = 0;
         GameObject spawner = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Mobs/MobSpawner"), new Vector3(600, 600, 0), Quaternion.identity);
         spawner.GetComponent<MobSpawner>().NrDepressions = 2;
         spawner.GetComponent<MobSpawner>().timeUntilAppearance = 100;
@@ -50,13 +51,15 @@ public class SaveTests : EngineTest
         GameObject player = Globals.GetPlayerObject();
         player.GetComponent<PlayerHealth>().Hit(1);
         player.GetComponent<Player>().SetAmmo(2);
-        Engine.Run(4); // the 121st frame saves; the anger's corpse has expired
+        Engine.Run(3.5f);
+        Mob("Depression").GetComponent<MobHealth>().SetHealth(0);
+        Engine.Run(0.5f); // the 121st frame saves; the anger's corpse has expired, the depression's still lies there
         var saved = drops.GetAllDrops().Select(d => d.tag + d.transform.position).OrderBy(s => s).ToList();
         Assert.Equal(2, saved.Count);
 
         Resume();
-        Assert.Equal(new[] { "Depression(1620.0, 2800.0, 0.0)1", "SocialAnxiety(2700.0, 1620.0, 0.0)1" },
-            GetAllMobs.Get().Select(m => m.tag + m.transform.position + m.GetComponent<MobHealth>().GetHealth()).OrderBy(s => s));
+        Assert.Equal(new[] { "SocialAnxiety(2700.0, 1620.0, 0.0)1" },
+            GetAllMobs.Get().Select(m => m.tag + m.transform.position + m.GetComponent<MobHealth>().GetHealth()));
         MobSpawner resumed = Object.FindObjectsOfType<MobSpawner>().Single();
         Assert.Equal(new Vector3(600, 600, 0), resumed.transform.position);
         Assert.Equal(new[] { "Depression", "Depression" }, resumed.GetMobsLeftToSpawn());
@@ -71,7 +74,7 @@ public class SaveTests : EngineTest
         // Living mobs: the resumed level is not won, its portal stays away.
         Engine.Run(3);
         Assert.Equal(new Vector3(-1000, -1000, 0), Object.FindObjectOfType<PlayerPortal>().transform.position);
-        Assert.Equal(2, GetAllMobs.Get().Count(m => m.GetComponent<MobHealth>().alive));
+        Assert.Single(GetAllMobs.Get(), m => m.GetComponent<MobHealth>().alive);
         Assert.Empty(Engine.Exceptions);
     }
 

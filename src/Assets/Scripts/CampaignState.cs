@@ -212,7 +212,7 @@ public class CampaignState : MonoBehaviour
 		foreach (GameObject mob in allMobs)
 		{
 			if (mob != null)
-				if (mob.GetComponent<MobExpiration>().Expired() == false)
+				if (mob.GetComponent<MobExpiration>().Expired() == false && mob.GetComponent<MobHealth>().alive)
 					if (mob.GetComponent<RejectionAI>() == null)
 					{
 						bool invalid = false;

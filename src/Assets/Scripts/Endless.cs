@@ -149,7 +149,7 @@ public class Endless : MonoBehaviour
 		System.Collections.Generic.List<GameObject> mobs = GetAllMobs.Get();
 		foreach (GameObject mob in mobs)
 		{
-			if (mob != null && !mob.GetComponent<MobExpiration>().Expired() && mob.GetComponent<RejectionAI>() == null)
+			if (mob != null && !mob.GetComponent<MobExpiration>().Expired() && mob.GetComponent<MobHealth>().alive && mob.GetComponent<RejectionAI>() == null)
 			{
 				bool isFictional = false;
 				if (mob.tag == "Depression" && mob.GetComponent<DepressionAI>().IsFictional())
