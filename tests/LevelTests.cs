@@ -467,6 +467,47 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
+    public void J18_TutorialLetsThroughOnlyTheTapsOfItsStepUntilItIsOver()
+    {
+        Tutorial1 tutorial = null;
+        Play(set: () => tutorial = new GameObject("Tutorial").AddComponent<Tutorial1>());
+        Assert.Equal(0, Lamp.GetAmmo());
+        Vector3 camera = Main.transform.position;
+        GameObject mob = Mob("SocialAnxiety");
+
+        // Teleports first: the minimap is shut and a tap on the rock doesn't count.
+        TapWorld(new Vector3(1380, 1380, 0));
+        Assert.Equal("Obstacle", Message());
+        for (int teleport = 1; teleport < tutorial.teleportsNeeded; teleport++)
+        {
+            TapMinimap(mob.transform.position);
+            Assert.Equal(camera, Main.transform.position);
+            TapWorld(new Vector3(1800 + 100 * teleport, 1400, 0));
+        }
+        TapWorld(new Vector3(1900, 1800, 0));
+
+        // Then only the minimap.
+        TapWorld(new Vector3(1400, 1800, 0));
+        Assert.Equal(new Vector3(1900, 1800, 0), PlayerObj.transform.position);
+        TapMinimap(mob.transform.position);
+        Assert.NotEqual(camera, Main.transform.position);
+
+        // Then a mob or the minimap: a tap on the mob brings the player to it, the beam at it ends the tutorial.
+        TapWorld(new Vector3(2300, 1900, 0));
+        Assert.Equal(new Vector3(1900, 1800, 0), PlayerObj.transform.position);
+        TapWorld(ClickCentre(mob));
+        Drop("Ammo", PlayerObj.transform.position);
+        Engine.Frame();
+        Assert.False(tutorial.Over());
+        TapWorld(ClickCentre(mob));
+        Assert.Equal(1, MobHp("SocialAnxiety"));
+        Assert.True(tutorial.Over());
+
+        TapWorld(new Vector3(2300, 1900, 0));
+        Assert.True(Vector2.Distance(new Vector2(2300, 1900), PlayerObj.transform.position) < 1);
+    }
+
+    [Fact]
     public void J28_CheatKeysEmptyTheLampHealShakeKillAndDie()
     {
         Play(health: 4, ammo: 5);
