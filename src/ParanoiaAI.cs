@@ -54,6 +54,7 @@ public class ParanoiaAI : MonoBehaviour {
 	}
 	
 	void OnSpawned() {
+		hadFirstWhisper = false;
 		wasJustHit = false;
 		freeze = false;
 		stateJustChanged = true;

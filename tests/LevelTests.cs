@@ -447,6 +447,8 @@ public class LevelTests : EngineTest
         Assert.Equal("", PlayerPrefs.GetString("Equipped consumable"));
         Consume("Large tonic");
         Assert.Equal(6, Health.GetHealth());
+        Consume("Small tonic"); // no further than the full life
+        Assert.Equal(6, Health.GetHealth());
 
         string[] kinds = { "SocialAnxiety", "Depression", "Anger" };
         Consume("Stopwatch");

@@ -95,11 +95,13 @@ public class MobTests : EngineTest
         Assert.Equal("-3", Shown("ResourceChange"));
         PlayerPrefs.SetInt("Resources", 10);
         PlayerPrefs.SetInt("Calm", 1);
+        Engine.Run(1.1f); // past the invulnerability after the hit
         player.AngerAttack(5);
         Assert.Equal(10, PlayerPrefs.GetInt("Resources"));
         PlayerPrefs.SetInt("Calm", 0);
         PlayerPrefs.SetInt("CurrentScore", 1);
         Object.FindObjectOfType<MainScript>().endless = true;
+        Engine.Run(1.1f);
         player.AngerAttack(5);
         Assert.Equal(0, PlayerPrefs.GetInt("CurrentScore"));
         Assert.Equal("-1", Shown("ScoreChange"));
@@ -140,6 +142,19 @@ public class MobTests : EngineTest
         Assert.Empty(Spawned("Depression", "SocialAnxiety", "Anger"));
         Engine.Run(7);
         AssertFictionalOfEachKind();
+    }
+
+    [Fact]
+    public void FictionalSocialAnxietyAppearsForItsTimeBeforeItShoots()
+    {
+        StartLevel();
+        Engine.Run(3.5f);
+        Transform mob = Spawn("SocialAnxiety", 2000, 1400); // as the Paranoia spawns it, in the player's region
+        mob.GetComponent<SocialAnxietyAI>().MakeFictional();
+        mob.GetComponent<SocialAnxietyAI>().appearanceTime = 3;
+        int frames = 0;
+        for (; frames < 180 && !Object.FindObjectsOfType<Projectile>().Any(); frames++) Engine.Frame();
+        Assert.InRange(frames, 90, 179); // its first shot comes after the 3 s of appearing
     }
 
     // The hive mind (internal, as in the game) with its Inspector values, and the fog it turns on.
@@ -306,6 +321,8 @@ public class MobTests : EngineTest
         Transform wave = Spawned("RejectionWave").Single();
         Stopwatch();
         Vector3 held = wave.position;
+        Engine.Run(2);
+        Stopwatch(); // a second one while it is held: it moves again 5 s after this one
         Engine.Run(4.8f);
         Assert.Equal(held, wave.position);
         Assert.Equal(6, Health());

@@ -58,7 +58,10 @@ public class RejectionWave : MonoBehaviour
 
     public void Freeze()
     {
-        oldSpeed = GetComponent<MoveStraight>().speed;
+        if (!freeze)
+        {
+            oldSpeed = GetComponent<MoveStraight>().speed;
+        }
         GetComponent<MoveStraight>().speed = 0;
         freeze = true;
         timeSinceFreeze = Time.time;

@@ -112,8 +112,10 @@ public class TerrorAI : MonoBehaviour
                 spawnDrops.RegisterDeath(gameObject, spawnDrops.TerrorHealthDropRate, spawnDrops.TerrorResourceDropRate, spawnDrops.TerrorResourceDropAmount, GetComponent<MobHealth>().maxHealth, spawnDrops.TerrorBoostDropRate, spawnDrops.TerrorConsumableDropRate);
             }
 
-            hiveMind.RemoveActiveTerror();
-            addedAsActive = false;
+            if (addedAsActive) {
+                hiveMind.RemoveActiveTerror();
+                addedAsActive = false;
+            }
 
             Record.Event("mob dead", "terror", "", "", "", "");
 
@@ -178,7 +180,10 @@ public class TerrorAI : MonoBehaviour
         }
 
         if (!player.GetComponent<PlayerHealth>().alive) {
-            hiveMind.RemoveActiveTerror();
+            if (addedAsActive) {
+                hiveMind.RemoveActiveTerror();
+                addedAsActive = false;
+            }
             currentState = State.Waiting;
             return;
         }

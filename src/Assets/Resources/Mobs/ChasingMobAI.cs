@@ -288,6 +288,7 @@ public abstract class ChasingMobAI : MonoBehaviour {
                     RegisterDeath(spawnDrops);
                 }
                 Record.Event("mob dead", tag.ToLower(), string.Empty, string.Empty, string.Empty, string.Empty);
+                PoolManager.Pools["Main"].Despawn(target.transform);
             }
             GetComponent<MobExpiration>().StartExpiration();
         }

@@ -79,6 +79,7 @@ public class SocialAnxietyAI : MonoBehaviour {
             currentState = State.Roaming;
         }
         stateJustChanged = true;
+        lastStateChangeMoment = Time.time;
         target = PoolManager.Pools["Main"].Spawn("PathTarget").gameObject;
         GetComponent<MobHealth>().SetHealth(GetComponent<MobHealth>().startHealth);
 
@@ -218,7 +219,9 @@ public class SocialAnxietyAI : MonoBehaviour {
 
     IEnumerator AttackPlayer() {
         yield return new WaitForSeconds(pauseBeforeFirstHit);
-        yield return AttackPlayerRepeatedly();
+        while (true) {
+            yield return AttackPlayerRepeatedly();
+        }
     }
     IEnumerator AttackPlayerRepeatedly() {
         Anim.SetInteger("AnimationState", 3);
@@ -251,7 +254,6 @@ public class SocialAnxietyAI : MonoBehaviour {
         System.Random rnd = new System.Random(Globals.GetRndSeed());
         float timeToWait = minPauseBetweenHits + (maxPauseBetweenHits - minPauseBetweenHits) * (float)rnd.NextDouble();
         yield return new WaitForSeconds(timeToWait);
-        yield return AttackPlayer();
     }
 
     void Dead() {
@@ -274,6 +276,7 @@ public class SocialAnxietyAI : MonoBehaviour {
                         spawnDrops.SocialAnxietyConsumableDropRate);
                 }
                 Record.Event("mob dead", "social anxiety", string.Empty, string.Empty, string.Empty, string.Empty);
+                PoolManager.Pools["Main"].Despawn(target.transform);
             }
             GetComponent<MobExpiration>().StartExpiration();
         }
@@ -291,7 +294,7 @@ public class SocialAnxietyAI : MonoBehaviour {
         switch (currentState) {
             case State.Appearing:
                 Appear();
-                return;
+                break;
             case State.Roaming:
                 Roam();
                 break;

@@ -128,12 +128,13 @@ public class Player : MonoBehaviour
                 // Only pick up ammo if player doesn't have full ammo
                 if (ammo < maxAmmo)
                 {
+                    int oldAmmo = ammo;
                     ammo = Mathf.Min(ammo + col.GetComponent<Ammo>().Quantity, maxAmmo);
                     PlayerPrefs.SetInt("PlayerAmmo", ammo);
 
                     UpdateAmmoStackDisplay();
 
-                    Record.Event("player collected", "ammo", (ammo - col.GetComponent<Ammo>().Quantity).ToString(), ammo.ToString(),
+                    Record.Event("player collected", "ammo", oldAmmo.ToString(), ammo.ToString(),
                         string.Empty, string.Empty);
 
                     destroyTarget = true;
@@ -401,6 +402,9 @@ public class Player : MonoBehaviour
     public void AngerAttack(int nrResources)
     {
         if (!GetComponent<PlayerHealth>().alive)
+            return;
+
+        if (invulnerable)
             return;
 
         // Evade

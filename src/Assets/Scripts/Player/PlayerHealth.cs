@@ -78,6 +78,9 @@ public class PlayerHealth : MonoBehaviour
             return;
         }
 
+        if (health >= maxHealth)
+            return;
+
         health += 1;
 
         if (health > 0)
