@@ -43,16 +43,17 @@ public class DebugTests : EngineTest
     {
         PlayerPrefs.SetInt("Bought Reinforced glass 1", 1);
         PlayerPrefs.SetString("Equipped consumable", "Firestorm");
+        PlayerPrefs.SetInt("Resources", 1000);
         GameObject canvas = Shop();
         Engine.Frame();
         Assert.Equal("200", Text(canvas, "Shop/Reinforced glass/Price"));
         Engine.Press(KeyCode.A);
         Engine.Frame();
-        Assert.Equal("999999899", Text(canvas, "Resources"));
+        Assert.Equal("900", Text(canvas, "Resources"));
         Engine.Press(KeyCode.S);
         Engine.Press(KeyCode.D);
         Engine.Frame();
-        Assert.Equal("999999999", Text(canvas, "Resources"));
+        Assert.Equal("1000", Text(canvas, "Resources"));
         Assert.Equal(0, PlayerPrefs.GetInt("Bought Reinforced glass 1"));
         Assert.Equal("100", Text(canvas, "Shop/Reinforced glass/Price"));
         Assert.Equal("Firestorm", PlayerPrefs.GetString("Equipped consumable"));

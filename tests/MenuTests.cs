@@ -82,6 +82,7 @@ public class MenuTests : EngineTest
     [Fact]
     public void ShopShowsTiersAndSellsAnUpgradeAndAConsumable()
     {
+        PlayerPrefs.SetInt("Resources", 1000); // what the player earned: the shop keeps it
         GameObject canvas = Shop();
         Engine.Frame();
         Click(canvas, "Shop/Reinforced glass");
@@ -93,12 +94,12 @@ public class MenuTests : EngineTest
         Assert.Equal(1, PlayerPrefs.GetInt("Bought Reinforced glass 1"));
         Assert.Equal("200", Text(canvas, "Shop/Reinforced glass/Price"));
         Assert.Equal("1/5", Text(canvas, "Shop/Reinforced glass/Count"));
-        Assert.Equal("999999899", Text(canvas, "Resources"));
+        Assert.Equal("900", Text(canvas, "Resources"));
 
         Click(canvas, "Shop/Small tonic");
         ShopOf(canvas).Buy();
         Assert.Equal("Small tonic", PlayerPrefs.GetString("Equipped consumable"));
-        Assert.Equal(999999849, PlayerPrefs.GetInt("Resources"));
+        Assert.Equal(850, PlayerPrefs.GetInt("Resources"));
 
         ShopOf(canvas).Exit();
         Engine.Frame();
@@ -111,6 +112,7 @@ public class MenuTests : EngineTest
     {
         PlayerPrefs.SetInt("Bought Portal charm", 1);
         PlayerPrefs.SetString("Equipped consumable", "Stopwatch");
+        PlayerPrefs.SetInt("Resources", 1000);
         GameObject canvas = Shop();
         Engine.Frame();
         Assert.True(Shown(canvas, "Shop/Phase ring/IconGrey"));
@@ -126,7 +128,7 @@ public class MenuTests : EngineTest
         Assert.Equal("You already have <b>Stopwatch</b>. You can carry only one.", Text(canvas, "AlreadyHaveThisConsumable/Text"));
         Assert.Equal("You already have <b>Stopwatch</b>. Do you want to replace it with <b>Small tonic</b>? ",
             Text(canvas, "AlreadyHaveConsumable/Text"));
-        Assert.Equal(999999999, PlayerPrefs.GetInt("Resources"));
+        Assert.Equal(1000, PlayerPrefs.GetInt("Resources"));
         Assert.Equal("Stopwatch", PlayerPrefs.GetString("Equipped consumable"));
 
         // The replace answer buys the wanted one.
@@ -144,12 +146,13 @@ public class MenuTests : EngineTest
     public void ShopDiscountLowersPriceAndCost()
     {
         PlayerPrefs.SetInt("Discount", 1);
+        PlayerPrefs.SetInt("Resources", 1000);
         GameObject canvas = Shop();
         Engine.Frame();
         Click(canvas, "Shop/Piercing light");
         Assert.Equal("640", Text(canvas, "Shop/Piercing light/Price"));
         ShopOf(canvas).Buy();
-        Assert.Equal(999999999 - 640, PlayerPrefs.GetInt("Resources"));
+        Assert.Equal(1000 - 640, PlayerPrefs.GetInt("Resources"));
     }
 
     // The boosts choice scene: four toggles in a group (their change calls SelectionChanged), names, description.

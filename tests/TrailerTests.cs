@@ -57,6 +57,23 @@ public class TrailerTests : EngineTest
     }
 
     [Fact]
+    public void AutopilotWaitsWhileNoMobLeavesItAFreeSpot()
+    {
+        StartLevel();
+        BoxCollider2D clickArea = GameObject.Find("Anger").transform.Find("ClickArea").GetComponent<BoxCollider2D>();
+        Vector2 size = clickArea.size;
+        clickArea.size = new Vector2(7000, 7000); // over every spot of the map
+        new GameObject("Trailer").AddComponent<Trailer2c>();
+        Engine.Frame();
+        Engine.Run(10);
+        Assert.Empty(Engine.Exceptions);
+        Assert.False(AllMobsDead());
+        clickArea.size = size;
+        Engine.Run(10);
+        Assert.True(AllMobsDead());
+    }
+
+    [Fact]
     public void FirstTrailerRevealsTheMapGoalByGoalThenStartsTheSpawners()
     {
         Player player = StartLevel("SocialAnxiety", "Depression", "Anger");

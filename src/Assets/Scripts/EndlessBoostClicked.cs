@@ -45,6 +45,7 @@ public class EndlessBoostClicked : MonoBehaviour, IPointerDownHandler
 	{
 		if (PlayerPrefs.GetInt("BoostIdx") == 0)
 		{
+			isActive = false;
 			boostDescription.SetActive(false);
 		}
 	}

@@ -23,7 +23,7 @@ public class PulseColorButton : MonoBehaviour
     {
         if (autoStart)
         {
-            StartCoroutine(Transition(true));
+            StartPulsing();
         }
     }
 

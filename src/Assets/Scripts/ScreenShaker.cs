@@ -54,7 +54,7 @@ public class ScreenShaker : MonoBehaviour
 
                 while (endTime >= Time.time)
                 {
-                    var delta = Mathf.Lerp(0, ShakeSize, (Time.time - startTime) / ShakeDuration / 2);
+                    var delta = Mathf.Lerp(0, ShakeSize, (Time.time - startTime) / (ShakeDuration / 2));
                     rectTrans.anchoredPosition = new Vector3(position.x - delta, position.y);
                     yield return null;
                 }
@@ -68,7 +68,7 @@ public class ScreenShaker : MonoBehaviour
 
                 while (endTime >= Time.time)
                 {
-                    var delta = Mathf.Lerp(0, ShakeSize, (Time.time - startTime) / ShakeDuration / 2);
+                    var delta = Mathf.Lerp(0, ShakeSize, (Time.time - startTime) / (ShakeDuration / 2));
                     rectTrans.anchoredPosition = new Vector3(position.x + delta, position.y);
                     yield return null;
                 }

@@ -65,15 +65,15 @@ public class SetupCamerasTrailer : MonoBehaviour
         if (handednessLeft)
         {
             Rect minimapRect2 = new Rect(topLeftX + playerWidth + playerOrigXStart, topLeftY + minimapOrigYWidth2 + playerOrigYStart, playerOrigXEnd, playerOrigYEnd);
-            minimap.GetComponent<Camera>().rect = minimapRect2;
+            minimap.GetComponent<Camera>().rect = CustomViewportRect(minimapRect2, customScreenWidth, customScreenHeight);
 
             // rect1 has the player
             Rect rect1 = new Rect(topLeftX, topLeftY, playerWidth, playerHeight);
-            mainCamera.GetComponent<Camera>().rect = rect1;
+            mainCamera.GetComponent<Camera>().rect = CustomViewportRect(rect1, customScreenWidth, customScreenHeight);
 
             // rect3 has the menus
             Rect rect3 = new Rect(topLeftX + playerWidth + playerOrigXStart, topLeftY, minimapOrigXWidth2, minimapOrigYWidth2);
-            menuCamera.GetComponent<Camera>().rect = rect3;
+            menuCamera.GetComponent<Camera>().rect = CustomViewportRect(rect3, customScreenWidth, customScreenHeight);
 
         }
         else

@@ -141,7 +141,7 @@ public class Trailer : MonoBehaviour
         int nrSteps = (int)(fadeDuration / stepDuration);
         float stepSize = 1.0f / nrSteps;
         SpriteRenderer [] renderers = mask2.GetComponentsInChildren<SpriteRenderer>();
-        for (int i = 0; i < nrSteps; ++i) {
+        for (int i = 0; i <= nrSteps; ++i) {
             foreach (SpriteRenderer r in renderers) {
                 r.color = new Color(0, 0, 0, 1.0f - i * stepSize);
             }
@@ -157,7 +157,7 @@ public class Trailer : MonoBehaviour
         int nrSteps = (int)(fadeDuration / stepDuration);
         float stepSize = 1.0f / nrSteps;
         SpriteRenderer [] renderers = mask1.GetComponentsInChildren<SpriteRenderer>();
-        for (int i = 0; i < nrSteps; ++i) {
+        for (int i = 0; i <= nrSteps; ++i) {
             foreach (SpriteRenderer r in renderers) {
                 r.color = new Color(0, 0, 0, 1.0f - i * stepSize);
             }
@@ -178,7 +178,7 @@ public class Trailer : MonoBehaviour
             int nrSteps = (int)(fadeDuration / stepDuration);
             float stepSize = 1.0f / nrSteps;
             SpriteRenderer [] renderers = mask0.GetComponentsInChildren<SpriteRenderer>();
-            for (int i = 0; i < nrSteps; ++i) {
+            for (int i = 0; i <= nrSteps; ++i) {
                 foreach (SpriteRenderer r in renderers) {
                     r.color = new Color(0, 0, 0, 1.0f - i * stepSize);
                 }
@@ -356,6 +356,11 @@ public class Trailer : MonoBehaviour
                         attackPos = FindAttackPos(mobsLeft[mobLeftIdx].transform.position, mobsLeft);
                         if (attackPos.x < 0) {
                             mobLeftIdx += 1;
+                            if (mobLeftIdx == mobsLeft.Count) {
+                                // No mob has a free spot now: start again once they have moved
+                                mobLeftIdx = 0;
+                                yield return new WaitForSeconds(0.2f);
+                            }
                             continue;
                         }
                         break;

@@ -70,7 +70,7 @@ public class LoadingLevel : MonoBehaviour {
 		float speed = totalDist / lampMoveTime;
 		while(dist < totalDist)
 		{
-			dist += speed * Time.deltaTime;
+			dist = Mathf.Min(dist + speed * Time.deltaTime, totalDist);
 			Vector3 currentPos = startPos + dist * dir;
 			lamp.GetComponent<RectTransform>().position = currentPos;
 			yield return null;

@@ -160,7 +160,7 @@ public class SpawnItems : MonoBehaviour
 
         if (firstUpdate)
         {
-            for (int i = numDropsExisting; i < maxItems; i++)
+            for (int i = numDropsExisting; i < maxDrops; i++)
             {
                 Spawn();
             }

@@ -17,6 +17,7 @@ public class Globals : MonoBehaviour
     private Camera mainCamera;
     private AudioManager audioManager;
     private bool stopwatchActive;
+    private Coroutine stopwatchCoroutine;
 
     private static System.Random rndSeed = new System.Random();
 
@@ -299,7 +300,7 @@ public class Globals : MonoBehaviour
     public static float RndValBetween(float min, float max)
     {
         System.Random rnd = new System.Random( GetRndSeed() );
-        return min + ((int)((max - min) * rnd.NextDouble()));
+        return min + (float)((max - min) * rnd.NextDouble());
     }
 
     public static void AddScore(int score)
@@ -385,7 +386,11 @@ public class Globals : MonoBehaviour
 
         audioManager.PlayPositionIndependentClip(stopwatchClip);
 
-        StartCoroutine(HandleStopwatchActivationDeactivation());
+        if (stopwatchCoroutine != null)
+        {
+            StopCoroutine(stopwatchCoroutine);
+        }
+        stopwatchCoroutine = StartCoroutine(HandleStopwatchActivationDeactivation());
     }
 
     public bool IsStopwatchActive()

@@ -118,8 +118,6 @@ public class ShopMenu : MonoBehaviour
 
     void Start()
     {
-        PlayerPrefs.SetInt("Resources", 999999999);
-
         Items = FindActualItems();
 
         foreach (var item in Items)

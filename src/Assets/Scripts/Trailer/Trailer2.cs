@@ -427,6 +427,12 @@ public class Trailer2 : MonoBehaviour
                         if (attackPos.x < 0)
                         {
                             mobLeftIdx++;
+                            if (mobLeftIdx == mobsLeft.Count)
+                            {
+                                // No mob has a free spot now: start again once they have moved
+                                mobLeftIdx = 0;
+                                yield return new WaitForSeconds(0.2f);
+                            }
                         }
                         else { break; }
                     }

@@ -79,7 +79,7 @@ public class Trailer2c : MonoBehaviour
 
         SpriteRenderer[] renderers = mask2.GetComponentsInChildren<SpriteRenderer>();
         
-        for (int idx = 0; idx < nrSteps; ++idx)
+        for (int idx = 0; idx <= nrSteps; ++idx)
         {
             foreach (SpriteRenderer spriteRenderer in renderers)
             {
@@ -100,7 +100,7 @@ public class Trailer2c : MonoBehaviour
 
         SpriteRenderer[] renderers = mask1.GetComponentsInChildren<SpriteRenderer>();
         
-        for (int idx = 0; idx < nrSteps; ++idx)
+        for (int idx = 0; idx <= nrSteps; ++idx)
         {
             foreach (SpriteRenderer spriteRenderer in renderers)
             {
@@ -206,6 +206,12 @@ public class Trailer2c : MonoBehaviour
                         if (attackPos.x < 0)
                         {
                             mobLeftIdx++;
+                            if (mobLeftIdx == mobsLeft.Count)
+                            {
+                                // No mob has a free spot now: start again once they have moved
+                                mobLeftIdx = 0;
+                                yield return new WaitForSeconds(0.2f);
+                            }
                         }
                         else { break; }
                     }
