@@ -59,8 +59,8 @@ public class TrailerTests : EngineTest
     [Fact]
     public void AutopilotWaitsWhileNoMobLeavesItAFreeSpot()
     {
-        StartLevel();
-        BoxCollider2D clickArea = GameObject.Find("Anger").transform.Find("ClickArea").GetComponent<BoxCollider2D>();
+        StartLevel("Depression", "Anger");
+        BoxCollider2D clickArea = GameObject.Find("SocialAnxiety").transform.Find("ClickArea").GetComponent<BoxCollider2D>();
         Vector2 size = clickArea.size;
         clickArea.size = new Vector2(7000, 7000); // over every spot of the map
         new GameObject("Trailer").AddComponent<Trailer2c>();
