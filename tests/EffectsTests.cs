@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J27: the effects, each on the fewest objects it works on.
+// The effects, each on the fewest objects it works on.
 public class EffectsTests : EngineTest
 {
     static T Make<T>(string name, Vector3 at, params System.Type[] parts) where T : Component
@@ -149,6 +149,23 @@ public class EffectsTests : EngineTest
         Near(0.5f, lines[1].color.a, 0.1f);
         Engine.Run(5);
         Assert.True(lines.All(l => l.color.a > 0.9f));
+    }
+
+    [Fact]
+    public void TextFadesOutOverItsOwnFadeOutDuration()
+    {
+        GameObject title = new GameObject("Title", typeof(RectTransform));
+        Text text = title.AddComponent<Text>();
+        text.color = Color.white;
+        TextAppear appear = title.AddComponent<TextAppear>();
+        appear.FadeInDuration = 0.5f;
+        appear.TimeUntilFadeOut = 0.5f;
+        appear.FadeOutDuration = 2;
+        // Shown from 0.5 s, fading out from 1 s: half way at 2 s, gone at 3 s.
+        Engine.Run(2);
+        Assert.InRange(text.color.a, 0.4f, 0.6f);
+        Engine.Run(1.2f);
+        Assert.Equal(0, text.color.a);
     }
 
     [Fact]

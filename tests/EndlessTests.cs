@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// J20: the example level made endless as an endless scene holds it: MainScript.endless, no placed mobs, the
+// The example level made endless as an endless scene holds it: MainScript.endless, no placed mobs, the
 // Endless saver, the score and highscore screens (closed by EndlessScorePanel) and the blank screen.
 public class EndlessTests : EngineTest
 {

@@ -69,7 +69,7 @@ public class LevelTests : EngineTest
     [Theory]
     [InlineData(3, 8, 3, 3)]
     [InlineData(5, 10, 9, 6)]
-    public void J1_StartAppliesShopUpgradesAndRestoresHealthAndAmmo(int glassTiers, int maxAmmo, int savedHealth, int health)
+    public void StartAppliesShopUpgradesAndRestoresHealthAndAmmo(int glassTiers, int maxAmmo, int savedHealth, int health)
     {
         for (int tier = 1; tier <= glassTiers; tier++) PlayerPrefs.SetInt("Bought Reinforced glass " + tier, 1);
         PlayerPrefs.SetInt("Bought Piercing light", 1);
@@ -88,7 +88,7 @@ public class LevelTests : EngineTest
     [Theory]
     [InlineData(false, 6, 5)]
     [InlineData(true, 2, 1)]
-    public void J1_LuckyBreaksRefillsUnlessTheTutorialWasJustReplayed(bool justReplayedTutorial, int health, int ammo)
+    public void LuckyBreaksRefillsUnlessTheTutorialWasJustReplayed(bool justReplayedTutorial, int health, int ammo)
     {
         PlayerPrefs.SetInt("Lucky breaks", 1);
         PlayerPrefs.SetInt("Just replayed tutorial", justReplayedTutorial ? 1 : 0);
@@ -99,7 +99,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J2_TapTeleportsToAFreeSpotButNotOntoAnObstacle()
+    public void TapTeleportsToAFreeSpotButNotOntoAnObstacle()
     {
         Play();
         TapWorld(new Vector3(1900, 1400, 0));
@@ -119,7 +119,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J3_TapOnAMobFiresTheLampAtItUntilTheLampIsEmpty()
+    public void TapOnAMobFiresTheLampAtItUntilTheLampIsEmpty()
     {
         Play(ammo: 1);
         GameObject mob = Mob("SocialAnxiety");
@@ -135,7 +135,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J3_PiercingLightHitsEveryMobOnTheLineInThePlayersRegion()
+    public void PiercingLightHitsEveryMobOnTheLineInThePlayersRegion()
     {
         PlayerPrefs.SetInt("Bought Piercing light", 1);
         // On the beam's line (it leaves the lamp at y 1865): two mobs in the player's region, one beyond it.
@@ -153,7 +153,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J4_MinimapTapMovesTheMainViewAndTheBorderToAnotherRegionOnly()
+    public void MinimapTapMovesTheMainViewAndTheBorderToAnotherRegionOnly()
     {
         Play();
         RectTransform border = (RectTransform)Minimap.transform.Find("Minimap canvas/Border");
@@ -176,7 +176,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J5_TouchingPickUpsGivesTheirEffectAndRemovesThem()
+    public void TouchingPickUpsGivesTheirEffectAndRemovesThem()
     {
         Play(health: 4, ammo: 3);
         Vector3 at = PlayerObj.transform.position;
@@ -203,7 +203,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J5_FullLampAndFullHealthLeaveThePickUpsWithAMessage()
+    public void FullLampAndFullHealthLeaveThePickUpsWithAMessage()
     {
         Play(health: 6, ammo: 5);
         GameObject flame = Drop("Ammo", PlayerObj.transform.position);
@@ -225,7 +225,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J5_SpawnItemsKeepsTwoFlamesOnFreeSpots()
+    public void SpawnItemsKeepsTwoFlamesOnFreeSpots()
     {
         // A full lamp leaves the flames where they lie.
         Play(ammo: 5, ammoSpawns: true);
@@ -246,7 +246,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J6_DeadMobDropsByItsRatesAndItsCorpseExpires()
+    public void DeadMobDropsByItsRatesAndItsCorpseExpires()
     {
         Play(set: () =>
         {
@@ -273,7 +273,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J6_NoHeartDropsOnceTheHeartsAroundWouldFillTheLife()
+    public void NoHeartDropsOnceTheHeartsAroundWouldFillTheLife()
     {
         Play(health: 5, set: () =>
         {
@@ -289,7 +289,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J6_BoomChainsBeamsThroughTheOtherMobsOfTheRegion()
+    public void BoomChainsBeamsThroughTheOtherMobsOfTheRegion()
     {
         PlayerPrefs.SetInt("Boom", 1);
         Play(set: () =>
@@ -307,7 +307,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J7_SocialAnxietyAimsAtThePlayerInItsRegionAndItsShotCostsHealth()
+    public void SocialAnxietyAimsAtThePlayerInItsRegionAndItsShotCostsHealth()
     {
         Play(health: 4);
         Engine.Run(3);
@@ -321,7 +321,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J13_MobWalksAnAStarPathRoundTheRockToItsTarget()
+    public void MobWalksAnAStarPathRoundTheRockToItsTarget()
     {
         GameObject mob = null;
         Play(set: () =>
@@ -348,7 +348,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J15_KillingEveryMobOpensThePortalThatWinsTheLevel()
+    public void KillingEveryMobOpensThePortalThatWinsTheLevel()
     {
         Play();
         PlayerPortal portal = Object.FindObjectOfType<PlayerPortal>();
@@ -374,7 +374,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J16_SocialAnxietyShotsTakeTheLastHeartsAndTheLevelIsLostAfterTheFade()
+    public void SocialAnxietyShotsTakeTheLastHeartsAndTheLevelIsLostAfterTheFade()
     {
         Play(health: 2);
         Goto(new Vector3(2300, 1900, 0));
@@ -407,7 +407,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J16_RevivalScrollOfferRevivesThePlayer()
+    public void RevivalScrollOfferRevivesThePlayer()
     {
         Transform offer = DieWithARevivalScroll();
         Click(offer.Find("Revive"));
@@ -421,7 +421,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J16_DieOnTheRevivalOfferEndsTheLevelAndKeepsTheScroll()
+    public void DieOnTheRevivalOfferEndsTheLevelAndKeepsTheScroll()
     {
         Transform offer = DieWithARevivalScroll();
         Click(offer.Find("Die"));
@@ -439,7 +439,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J17_ConsumablesHealFreezeBurnAndOfferTheScroll()
+    public void ConsumablesHealFreezeBurnAndOfferTheScroll()
     {
         Play(health: 2);
         Consume("Small tonic");
@@ -469,7 +469,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J18_TutorialLetsThroughOnlyTheTapsOfItsStepUntilItIsOver()
+    public void TutorialLetsThroughOnlyTheTapsOfItsStepUntilItIsOver()
     {
         Tutorial1 tutorial = null;
         Play(set: () => tutorial = new GameObject("Tutorial").AddComponent<Tutorial1>());
@@ -510,7 +510,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void J28_CheatKeysEmptyTheLampHealShakeKillAndDie()
+    public void CheatKeysEmptyTheLampHealShakeKillAndDie()
     {
         Play(health: 4, ammo: 5);
         Engine.Press(KeyCode.G);

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J8-J12 and J14: the mobs of the example's level (pool "Main"), the Terror hive mind, the Rejection boss and the waves.
+// The mobs of the example's level (pool "Main"), the Terror hive mind, the Rejection boss and the waves.
 public class MobTests : EngineTest
 {
     // The example's level (no ammo pick-ups), player at (1800, 1800) in region (1, 1); addToScene adds to the scene.

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J19: the campaign level saves itself every 60 frames and MainScript rebuilds it from PlayerPrefs.
+// The campaign level saves itself every 60 frames and MainScript rebuilds it from PlayerPrefs.
 public class SaveTests : EngineTest
 {
     static void StartLevel(int health = 5, int ammo = 3)

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J26: the trailer autopilots on the example level, with the masks, mobs and pointers a trailer scene holds.
+// The trailer autopilots on the example level, with the masks, mobs and pointers a trailer scene holds.
 public class TrailerTests : EngineTest
 {
     static Player StartLevel(params string[] removedMobs)
