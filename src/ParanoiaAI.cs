@@ -398,8 +398,8 @@ public class ParanoiaAI : MonoBehaviour {
 		Globals.Splash(transform.position);
 		
 		if (GetComponent<MobHealth>().alive) {
-			GameObject newFireSplashEffect = (GameObject)Instantiate(Resources.Load("Prefabs/Mobs/ParanoiaHitEffect"), transform.position, Quaternion.identity);
-			newFireSplashEffect.transform.localEulerAngles = transform.localEulerAngles;
+			GameObject hitEffect = (GameObject)Instantiate(Resources.Load("Prefabs/Mobs/ParanoiaHitEffect"), transform.position, Quaternion.identity);
+			hitEffect.transform.localEulerAngles = transform.localEulerAngles;
 		}
 		
 		wasJustHit = true;

@@ -86,26 +86,26 @@ public class CampaignState : MonoBehaviour
 		int nrSpawners = PlayerPrefs.GetInt("CampaignNrSpawners");
 		for (int i = 0; i < nrSpawners; i++)
 		{
-			string spawnPidId = "CampaignSpawner" + i.ToString();
+			string spawnerId = "CampaignSpawner" + i.ToString();
 
 			Vector3 pos;
-			pos.x = PlayerPrefs.GetFloat(spawnPidId + "PoxX");
-			pos.y = PlayerPrefs.GetFloat(spawnPidId + "PoxY");
-			pos.z = PlayerPrefs.GetFloat(spawnPidId + "PoxZ");
+			pos.x = PlayerPrefs.GetFloat(spawnerId + "PoxX");
+			pos.y = PlayerPrefs.GetFloat(spawnerId + "PoxY");
+			pos.z = PlayerPrefs.GetFloat(spawnerId + "PoxZ");
 
 			GameObject go = Instantiate(Resources.Load("Prefabs/Mobs/MobSpawner"), pos, Quaternion.identity) as GameObject;
 			MobSpawner spawner = go.GetComponent<MobSpawner>();
 
-			spawner.NrDepressions = PlayerPrefs.GetInt(spawnPidId + "NrDepressions");
-			spawner.NrSocialAnxieties = PlayerPrefs.GetInt(spawnPidId + "NrSocialAnxieties");
-			spawner.NrAngers = PlayerPrefs.GetInt(spawnPidId + "NrAngers");
-			spawner.NrParanoias = PlayerPrefs.GetInt(spawnPidId + "NrParanoias");
-			spawner.NrTerrors = PlayerPrefs.GetInt(spawnPidId + "NrTerrors");
-			spawner.timeUntilAppearance = PlayerPrefs.GetFloat(spawnPidId + "TimeUntilAppearance");
-			spawner.timeBetweenSpawns = PlayerPrefs.GetFloat(spawnPidId + "TimeBetweenSpawns");
-			spawner.timeAfterLastSpawn = PlayerPrefs.GetFloat(spawnPidId + "TimeAfterLastSpawn");
-			spawner.stopped = (PlayerPrefs.GetInt(spawnPidId + "Stopped") != 0);
-			spawner.owner = (MobSpawner.OwnerEnum)PlayerPrefs.GetInt(spawnPidId + "Owner");
+			spawner.NrDepressions = PlayerPrefs.GetInt(spawnerId + "NrDepressions");
+			spawner.NrSocialAnxieties = PlayerPrefs.GetInt(spawnerId + "NrSocialAnxieties");
+			spawner.NrAngers = PlayerPrefs.GetInt(spawnerId + "NrAngers");
+			spawner.NrParanoias = PlayerPrefs.GetInt(spawnerId + "NrParanoias");
+			spawner.NrTerrors = PlayerPrefs.GetInt(spawnerId + "NrTerrors");
+			spawner.timeUntilAppearance = PlayerPrefs.GetFloat(spawnerId + "TimeUntilAppearance");
+			spawner.timeBetweenSpawns = PlayerPrefs.GetFloat(spawnerId + "TimeBetweenSpawns");
+			spawner.timeAfterLastSpawn = PlayerPrefs.GetFloat(spawnerId + "TimeAfterLastSpawn");
+			spawner.stopped = (PlayerPrefs.GetInt(spawnerId + "Stopped") != 0);
+			spawner.owner = (MobSpawner.OwnerEnum)PlayerPrefs.GetInt(spawnerId + "Owner");
 
 		}
 
@@ -270,20 +270,20 @@ public class CampaignState : MonoBehaviour
 					if (tag == "Terror") mobsLeftNrTerrors++;
 				}
 
-				string spawnPidId = "CampaignSpawner" + count.ToString();
-				stateData.Ints[spawnPidId + "NrDepressions"] = mobsLeftNrDepressions;
-				stateData.Ints[spawnPidId + "NrSocialAnxieties"] = mobsLeftNrSocialAnxieties;
-				stateData.Ints[spawnPidId + "NrAngers"] = mobsLeftNrAngers;
-				stateData.Ints[spawnPidId + "NrParanoias"] = mobsLeftNrParanoias;
-				stateData.Ints[spawnPidId + "NrTerrors"] = mobsLeftNrTerrors;
-				stateData.Floats[spawnPidId + "TimeUntilAppearance"] = spawner.GetTimeLeftBeforeSpawning();
-				stateData.Floats[spawnPidId + "TimeBetweenSpawns"] = spawner.timeBetweenSpawns;
-				stateData.Floats[spawnPidId + "TimeAfterLastSpawn"] = spawner.timeAfterLastSpawn;
-				stateData.Floats[spawnPidId + "PoxX"] = spawner.transform.position.x;
-				stateData.Floats[spawnPidId + "PoxY"] = spawner.transform.position.y;
-				stateData.Floats[spawnPidId + "PoxZ"] = spawner.transform.position.z;
-				stateData.Ints[spawnPidId + "Stopped"] = (spawner.stopped ? 1 : 0);
-				stateData.Ints[spawnPidId + "Owner"] = (int)spawner.owner;
+				string spawnerId = "CampaignSpawner" + count.ToString();
+				stateData.Ints[spawnerId + "NrDepressions"] = mobsLeftNrDepressions;
+				stateData.Ints[spawnerId + "NrSocialAnxieties"] = mobsLeftNrSocialAnxieties;
+				stateData.Ints[spawnerId + "NrAngers"] = mobsLeftNrAngers;
+				stateData.Ints[spawnerId + "NrParanoias"] = mobsLeftNrParanoias;
+				stateData.Ints[spawnerId + "NrTerrors"] = mobsLeftNrTerrors;
+				stateData.Floats[spawnerId + "TimeUntilAppearance"] = spawner.GetTimeLeftBeforeSpawning();
+				stateData.Floats[spawnerId + "TimeBetweenSpawns"] = spawner.timeBetweenSpawns;
+				stateData.Floats[spawnerId + "TimeAfterLastSpawn"] = spawner.timeAfterLastSpawn;
+				stateData.Floats[spawnerId + "PoxX"] = spawner.transform.position.x;
+				stateData.Floats[spawnerId + "PoxY"] = spawner.transform.position.y;
+				stateData.Floats[spawnerId + "PoxZ"] = spawner.transform.position.z;
+				stateData.Ints[spawnerId + "Stopped"] = (spawner.stopped ? 1 : 0);
+				stateData.Ints[spawnerId + "Owner"] = (int)spawner.owner;
 
 				count++;
 			}

@@ -5,7 +5,7 @@ public class Endless : MonoBehaviour
 {
 	public float expireDuration;
 
-	private float expireIdx;
+	private float expireTimeLeft;
 	private int frameIdx = 10000;
 	private SpawnDrops spawnDrops;
 
@@ -66,7 +66,7 @@ public class Endless : MonoBehaviour
 			boostDrop.GetComponent<BoostDrop>().Initialize(boostName);
 		}
 
-		expireIdx = PlayerPrefs.GetFloat("EndlessBoostExpiration");
+		expireTimeLeft = PlayerPrefs.GetFloat("EndlessBoostExpiration");
 
 		int firestormDropNr = PlayerPrefs.GetInt("EndlessNrFirestorms");
 		for (int i = 0; i < firestormDropNr; ++i)
@@ -103,12 +103,12 @@ public class Endless : MonoBehaviour
 
 	void Update()
 	{
-		if (expireIdx > 0)
+		if (expireTimeLeft > 0)
 		{
-			expireIdx -= Time.deltaTime;
-			if (expireIdx <= 0)
+			expireTimeLeft -= Time.deltaTime;
+			if (expireTimeLeft <= 0)
 			{
-				expireIdx = 0;
+				expireTimeLeft = 0;
 				ExpireActiveBoost();
 			}
 		}
@@ -203,7 +203,7 @@ public class Endless : MonoBehaviour
 			stateData.Floats["EndlessBoostDropPosZ" + i] = boostDrops[i].transform.position.z;
 		}
 
-		PlayerPrefs.SetFloat("EndlessBoostExpiration", expireIdx);
+		PlayerPrefs.SetFloat("EndlessBoostExpiration", expireTimeLeft);
 
 		// firestorm drops
 		{
@@ -283,7 +283,7 @@ public class Endless : MonoBehaviour
 		PlayerPrefs.SetString("Boost1", boostName);
 		PlayerPrefs.SetInt(boostName, 1);
 
-		expireIdx = expireDuration;
+		expireTimeLeft = expireDuration;
 	}
 
 	private void ExpireActiveBoost()
@@ -299,7 +299,7 @@ public class Endless : MonoBehaviour
 
 	public float ExpirationAmount()
 	{
-		return expireIdx / expireDuration;
+		return expireTimeLeft / expireDuration;
 	}
 
 }

@@ -149,13 +149,13 @@ public class Globals : MonoBehaviour
         // We use the placement bounds to check if placement is legal.
         Bounds placeBounds = player.transform.Find("PlacementBounds").GetComponent<Collider2D>().bounds;
         diff = placeBounds.center - player.transform.position;
-        Bounds p1 = new Bounds(new Vector3(destination.x + diff.x, 
+        Bounds placeBox = new Bounds(new Vector3(destination.x + diff.x, 
                                            destination.y + diff.y, 
                                            0.0f), new Vector3(placeBounds.size.x, 
                                                               placeBounds.size.y, 
                                                               1000.0f));
 
-        List<GraphNode> nodesInside = gridGraph.GetNodesInRegion( p1 );
+        List<GraphNode> nodesInside = gridGraph.GetNodesInRegion( placeBox );
         foreach (GraphNode n in nodesInside)
         {
             if (!n.Walkable)

@@ -30,16 +30,16 @@ public class SpawnDrops : MonoBehaviour {
 
     private Boosts boostsObj;
     private float DropRadius = 100;
-    private global::Globals Globals;
+    private Globals globals;
     private MainScript mainScript;
     private Camera mainCamera;
     private PlayerHealth playerHealth;
     List<GameObject> allDrops = new List<GameObject>();
 
     public void Start() {
-        playerHealth = global::Globals.GetPlayerObject().GetComponent<PlayerHealth>();
+        playerHealth = Globals.GetPlayerObject().GetComponent<PlayerHealth>();
         boostsObj = FindObjectOfType<Boosts>();
-        Globals = FindObjectOfType<global::Globals>();
+        globals = FindObjectOfType<Globals>();
         mainScript = FindObjectOfType<MainScript>();
         mainCamera = GameObject.Find("Main camera").GetComponent<Camera>();
     }
@@ -65,7 +65,7 @@ public class SpawnDrops : MonoBehaviour {
         foreach (var ammo in ammoObjs) {
             posToAvoid.Add(ammo.transform.position);
         }
-        posToAvoid.Add(global::Globals.GetPlayerObject().transform.position);
+        posToAvoid.Add(Globals.GetPlayerObject().transform.position);
         return posToAvoid;
     }
 
@@ -86,7 +86,7 @@ public class SpawnDrops : MonoBehaviour {
                 Vector3 pos = new Vector3(0.0f, r, 0.0f);
                 pos = Quaternion.Euler(0, 0, alpha) * pos;
                 Vector3 newPos = center + pos;
-                if (!Globals.PositionIsFree(newPos)) {
+                if (!globals.PositionIsFree(newPos)) {
                     continue;
                 }
                 if (PointsAreCloseIn2D(posToAvoid, newPos, dist)) {
@@ -139,16 +139,16 @@ public class SpawnDrops : MonoBehaviour {
             Vector3 posLeft = pos;
             Vector3 posRight = pos;
             if (nrDrops > 1) {
-                System.Random rnd = new System.Random(global::Globals.GetRndSeed());
+                System.Random rnd = new System.Random(Globals.GetRndSeed());
                 Vector3 left = new Vector3((float)rnd.NextDouble() - 0.5f, (float)rnd.NextDouble() - 0.5f, 0.0f);
                 left.Normalize();
                 posLeft = pos + left * DropRadius;
                 posRight = pos - left * DropRadius;
-                if (!Globals.PositionIsFree(posLeft)) {
-                    posLeft = Globals.GetFreeRandomPosition(pos, DropRadius);
+                if (!globals.PositionIsFree(posLeft)) {
+                    posLeft = globals.GetFreeRandomPosition(pos, DropRadius);
                 }
-                if (!Globals.PositionIsFree(posRight)) {
-                    posRight = Globals.GetFreeRandomPosition(pos, DropRadius);
+                if (!globals.PositionIsFree(posRight)) {
+                    posRight = globals.GetFreeRandomPosition(pos, DropRadius);
                 }
             }
             freePositions.Add(posLeft);
@@ -167,7 +167,7 @@ public class SpawnDrops : MonoBehaviour {
             boostDrop.GetComponent<BoostDrop>().Initialize();
         }
         if (consumableIsDropped) {
-            System.Random rnd = new System.Random(global::Globals.GetRndSeed());
+            System.Random rnd = new System.Random(Globals.GetRndSeed());
             if (rnd.NextDouble() < 0.5) {
                 InstantiateFirestormDrop(freePositions[counter++]);
             } else {
@@ -176,7 +176,7 @@ public class SpawnDrops : MonoBehaviour {
         }
 
         if (PlayerPrefs.GetInt("Boom") != 0 && mob.GetComponent<Explodable>().CanGenerateChainReaction()) {
-            System.Random rnd = new System.Random(global::Globals.GetRndSeed());
+            System.Random rnd = new System.Random(Globals.GetRndSeed());
             if (rnd.NextDouble() * 100 < boostsObj.BoomPercent) {
                 var go = (GameObject)Instantiate(Resources.Load("Prefabs/Miscellaneous/" + "Boom"), pos, Quaternion.identity);
                 go.GetComponent<Boom>().SetStartMob(mob);
@@ -184,7 +184,7 @@ public class SpawnDrops : MonoBehaviour {
         }
 
         if (mainScript.endless) {
-            global::Globals.AddScore(scoreDrop);
+            Globals.AddScore(scoreDrop);
             mainScript.ShowFloatingText("ScoreChange", scoreDrop, pos, mob.transform.Find("HitArea").GetComponent<Collider2D>().bounds);
         }
     }
@@ -209,7 +209,7 @@ public class SpawnDrops : MonoBehaviour {
         if (PlayerPrefs.GetInt("More health") != 0) {
             healthDropRate += boostsObj.MoreHealthPercent / 100f * healthDropRate;
         }
-        System.Random rnd = new System.Random(global::Globals.GetRndSeed());
+        System.Random rnd = new System.Random(Globals.GetRndSeed());
         double v = rnd.NextDouble() * 100;
         return v < healthDropRate;
     }
@@ -221,7 +221,7 @@ public class SpawnDrops : MonoBehaviour {
         if (PlayerPrefs.GetInt("More money") != 0) {
             resourceDropRate += boostsObj.MoreMoneyPercent / 100f * resourceDropRate;
         }
-        System.Random rnd = new System.Random(global::Globals.GetRndSeed());
+        System.Random rnd = new System.Random(Globals.GetRndSeed());
         double v = rnd.NextDouble() * 100;
         return v < resourceDropRate;
     }
@@ -230,7 +230,7 @@ public class SpawnDrops : MonoBehaviour {
         if (!mainScript.endless) {
             return false;
         }
-        System.Random rnd = new System.Random(global::Globals.GetRndSeed());
+        System.Random rnd = new System.Random(Globals.GetRndSeed());
         double v = rnd.NextDouble() * 100;
         return v < boostDropRate;
     }
@@ -239,7 +239,7 @@ public class SpawnDrops : MonoBehaviour {
         if (!mainScript.endless) {
             return false;
         }
-        System.Random rnd = new System.Random(global::Globals.GetRndSeed());
+        System.Random rnd = new System.Random(Globals.GetRndSeed());
         double v = rnd.NextDouble() * 100;
         return v < consumableDropRate;
     }

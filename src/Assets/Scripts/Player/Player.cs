@@ -377,9 +377,9 @@ public class Player : MonoBehaviour
         // All social anxieties need to rebase their positioning target on the player
         List<GameObject> socialAnxieties = new List<GameObject>();
         socialAnxieties.AddRange(GameObject.FindGameObjectsWithTag("SocialAnxiety"));
-        foreach (GameObject anger in socialAnxieties)
+        foreach (GameObject socialAnxiety in socialAnxieties)
         {
-            anger.GetComponent<SocialAnxietyAI>().OnTeleport();
+            socialAnxiety.GetComponent<SocialAnxietyAI>().OnTeleport();
         }
 
         audioManager.PlayPositionIndependentClip(teleport, 0.2f);
