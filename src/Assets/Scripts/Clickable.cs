@@ -9,8 +9,8 @@ public class Clickable : MonoBehaviour
 		if (!Input.GetMouseButtonDown(0))
 			return false;
 
-		Vector3 vector = activeCamera.ScreenToViewportPoint(Input.mousePosition);
-		if (!new Rect(0, 0, 1, 1).Contains(vector))
+		Vector3 viewportPoint = activeCamera.ScreenToViewportPoint(Input.mousePosition);
+		if (!new Rect(0, 0, 1, 1).Contains(viewportPoint))
 			return false;
 
 		var mousePos = activeCamera.ScreenToWorldPoint(Input.mousePosition);

@@ -13,26 +13,26 @@ public class PlayerHealthMainMenu : MonoBehaviour
 
     void Start ()
     {
-        Transform tr = gameObject.transform.Find("FullHearts").transform;
-        foreach (Transform child in tr)
+        Transform fullHeartsParent = gameObject.transform.Find("FullHearts").transform;
+        foreach (Transform child in fullHeartsParent)
         {
             fullHearts.Add(child.gameObject);
         }
 
-        Transform tr2 = gameObject.transform.Find("HalfHearts").transform;
-        foreach (Transform child in tr2)
+        Transform halfHeartsParent = gameObject.transform.Find("HalfHearts").transform;
+        foreach (Transform child in halfHeartsParent)
         {
             halfHearts.Add(child.gameObject);
         }
 
-        Transform tr3 = gameObject.transform.Find("EmptyHearts").transform;
-        foreach (Transform child in tr3)
+        Transform emptyHeartsParent = gameObject.transform.Find("EmptyHearts").transform;
+        foreach (Transform child in emptyHeartsParent)
         {
             emptyHearts.Add(child.gameObject);
         }
 
-        Transform shield = gameObject.transform.Find("ShieldedHearts").transform;
-        foreach (Transform child in shield)
+        Transform shieldedHeartsParent = gameObject.transform.Find("ShieldedHearts").transform;
+        foreach (Transform child in shieldedHeartsParent)
         {
             shieldedHealth.Add(child.gameObject);
         }

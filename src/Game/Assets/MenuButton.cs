@@ -13,7 +13,7 @@ public class MenuButton : MonoBehaviour {
         Object.FindObjectOfType<MainScript>().Pause();
         Object.FindObjectOfType<MainScript>().PauseMusic();
         Record.Event("show menu", "", "", "", "", "");
-        GameObject prefab = (GameObject)Instantiate(Resources.Load("Prefabs/Miscellaneous/Menu"));
-        prefab.transform.Find("Canvas").GetComponent<StartMenu>().currentlyInGame = true;
+        GameObject menu = (GameObject)Instantiate(Resources.Load("Prefabs/Miscellaneous/Menu"));
+        menu.transform.Find("Canvas").GetComponent<StartMenu>().currentlyInGame = true;
     }
 }

@@ -213,20 +213,20 @@ public class ShopMenu : MonoBehaviour
                 Description.text = Items[idx].Item.Description;
             }
 
-            ColorBlock j = Toggles[idx].colors;
+            ColorBlock colors = Toggles[idx].colors;
 
             if (Toggles[idx].isOn)
             {
-                j.normalColor = new Color(1, 1, 1, 1);
-                j.highlightedColor = new Color(1, 1, 1, 1);
+                colors.normalColor = new Color(1, 1, 1, 1);
+                colors.highlightedColor = new Color(1, 1, 1, 1);
             }
             else
             {
-                j.normalColor = new Color(1, 1, 1, 0);
-                j.highlightedColor = new Color(1, 1, 1, 0);
+                colors.normalColor = new Color(1, 1, 1, 0);
+                colors.highlightedColor = new Color(1, 1, 1, 0);
             }
 
-            Toggles[idx].colors = j;
+            Toggles[idx].colors = colors;
         }
 
         int resources = PlayerPrefs.GetInt("Resources");

@@ -33,8 +33,8 @@ public class MoveBehavior : MonoBehaviour
 
         Vector3 diff = goal - pos;
 
-        float energy2 = this.energy.GetEnergy();
-        float energy = energy2 < 0 ? 0 : energy2;
+        float currentEnergy = this.energy.GetEnergy();
+        float energy = currentEnergy < 0 ? 0 : currentEnergy;
         energy = energy > diff.magnitude ? diff.magnitude : energy;
 
         if (energy == 0)
@@ -44,9 +44,9 @@ public class MoveBehavior : MonoBehaviour
         else
         {
             validMoveLine.GetComponent<SpriteRenderer>().enabled = showing;
-            Vector3 goal1 = pos + diff.normalized * energy;
-            if (Mathf.Abs(energy - diff.magnitude) < 0.001) SetLine(validMoveLine, pos + diff.normalized * radius, goal1 - diff.normalized * radius);
-            else SetLine(validMoveLine, pos + diff.normalized * radius, goal1);
+            Vector3 validEnd = pos + diff.normalized * energy;
+            if (Mathf.Abs(energy - diff.magnitude) < 0.001) SetLine(validMoveLine, pos + diff.normalized * radius, validEnd - diff.normalized * radius);
+            else SetLine(validMoveLine, pos + diff.normalized * radius, validEnd);
         }
 
         float missing = diff.magnitude - energy;
@@ -60,9 +60,9 @@ public class MoveBehavior : MonoBehaviour
         else
         {
             invalidMoveLine.GetComponent<SpriteRenderer>().enabled = showing;
-            Vector3 start1 = pos + diff.normalized * energy;
-            if (Mathf.Abs(missing - diff.magnitude) < 0.001) SetLine(invalidMoveLine, start1 + diff.normalized * radius, goal - diff.normalized * radius);
-            else SetLine(invalidMoveLine, start1, goal - diff.normalized * radius);
+            Vector3 invalidStart = pos + diff.normalized * energy;
+            if (Mathf.Abs(missing - diff.magnitude) < 0.001) SetLine(invalidMoveLine, invalidStart + diff.normalized * radius, goal - diff.normalized * radius);
+            else SetLine(invalidMoveLine, invalidStart, goal - diff.normalized * radius);
         }
 
         moveTarget.GetComponent<SpriteRenderer>().enabled = showing;
