@@ -174,7 +174,7 @@ public class MainScript : MonoBehaviour {
 			highscoreObj.SetActive (false);
 		}
 
-		// Load state if saved (i.e. when loaded from the ingredient convention).
+		// Load state if saved (i.e. when a level that was left is resumed).
 		if (PlayerPrefs.GetInt("Load last state of the level") == 1) {
 			PlayerPrefs.SetInt("Load last state of the level", 0);
 			GetComponent<CampaignState>().LoadCampaignState();

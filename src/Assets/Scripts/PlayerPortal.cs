@@ -243,7 +243,6 @@ public class PlayerPortal : MonoBehaviour
 
     public Vector2 InsidePosition ()
     {
-        Vector3 position = transform.position;
-        return new Vector3(position.x, transform.position.y, transform.position.z);
+        return transform.position;
     }
 }

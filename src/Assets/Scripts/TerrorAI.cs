@@ -268,8 +268,7 @@ public class TerrorAI : MonoBehaviour
                 break;
         }
 
-        State newState = currentState;
-        stateJustChanged = (previousState != newState);
+        stateJustChanged = previousState != currentState;
         if (stateJustChanged) {
             lastStateChangeMoment = Time.time;
         }

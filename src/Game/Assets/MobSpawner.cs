@@ -154,8 +154,7 @@ public class MobSpawner : MonoBehaviour {
         
         
         if (mobs.Count > 0) {
-            float realTimeBetweenSpawns = timeBetweenSpawns;
-            yield return new WaitForSeconds(realTimeBetweenSpawns);
+            yield return new WaitForSeconds(timeBetweenSpawns);
         } else {
             yield return new WaitForSeconds(timeAfterLastSpawn);
         }

@@ -79,7 +79,7 @@ public class IntroOutroScript : MonoBehaviour
         float step = Panel2FadeoutDuration / nrSteps;
         for (int idx = 0; idx < nrSteps; idx++)
         {
-            float newCol = 1.0f - (((float)idx) * 1.0f / nrSteps);
+            float newCol = 1.0f - ((float)idx / nrSteps);
             White.GetComponent<Image>().color = new Color(newCol, newCol, newCol);
             yield return new WaitForSeconds(step);
         }
