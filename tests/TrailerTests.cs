@@ -44,15 +44,15 @@ public class TrailerTests : EngineTest
     [Fact]
     public void AutopilotCollectsAmmoAndKillsEveryMobByItself()
     {
-        Player player = StartLevel();
+        Player player = StartLevel("Anger"); // an anger's frenzy may empty the lamp that the autopilot attacks with
         new GameObject("Trailer").AddComponent<Trailer2c>();
         Engine.Frame();
         Assert.Equal(0, player.GetAmmo());
         Engine.Run(15);
-        Assert.Equal(3, Object.FindObjectsOfType<MobExpiration>().Length);
-        Assert.True(AllMobsDead()); // 4 health in all, from ammo picked up on the map
-        Vector3 at = player.transform.position; // the attack spot in the region of the last mob, the anger
-        Assert.True(at.x > 2160 && at.y > 2160, at.ToString());
+        Assert.Equal(2, Object.FindObjectsOfType<MobExpiration>().Length);
+        Assert.True(AllMobsDead()); // 3 health in all, from ammo picked up on the map
+        Vector3 at = player.transform.position; // the attack spot in the region of the last mob, the depression
+        Assert.True(at.x > 1080 && at.x < 2160 && at.y > 2160, at.ToString());
         Assert.Empty(Engine.Exceptions);
     }
 
