@@ -13,12 +13,14 @@ public class SaveTests : EngineTest
         PlayerPrefs.SetInt("PlayerAmmo", ammo);
         PlayerPrefs.SetString("Gender", "Male");
         Level.Start();
+        Object.FindObjectOfType<SpawnItems>().active = false; // no flame under the player to change his ammo
     }
 
     static void Resume()
     {
         PlayerPrefs.SetInt("Load last state of the level", 1);
         Level.Start();
+        Object.FindObjectOfType<SpawnItems>().active = false;
         Engine.Frame();
         Engine.Frame();
     }
