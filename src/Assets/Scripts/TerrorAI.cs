@@ -97,6 +97,10 @@ public class TerrorAI : MonoBehaviour
     }
 
     void OnDestroy() {
+        LeaveHiveMind();
+    }
+
+    void LeaveHiveMind() {
         if (addedAsActive) {
             hiveMind.RemoveActiveTerror();
             addedAsActive = false;
@@ -112,10 +116,7 @@ public class TerrorAI : MonoBehaviour
                 spawnDrops.RegisterDeath(gameObject, spawnDrops.TerrorHealthDropRate, spawnDrops.TerrorResourceDropRate, spawnDrops.TerrorResourceDropAmount, GetComponent<MobHealth>().maxHealth, spawnDrops.TerrorBoostDropRate, spawnDrops.TerrorConsumableDropRate);
             }
 
-            if (addedAsActive) {
-                hiveMind.RemoveActiveTerror();
-                addedAsActive = false;
-            }
+            LeaveHiveMind();
 
             Record.Event("mob dead", "terror", "", "", "", "");
 
@@ -180,10 +181,7 @@ public class TerrorAI : MonoBehaviour
         }
 
         if (!player.GetComponent<PlayerHealth>().alive) {
-            if (addedAsActive) {
-                hiveMind.RemoveActiveTerror();
-                addedAsActive = false;
-            }
+            LeaveHiveMind();
             currentState = State.Waiting;
             return;
         }
